@@ -234,9 +234,7 @@ namespace AntiTheftConnector
             {
                 var tmp = new byte[wordCount * 2];
                 Array.Copy(buff, tmp, wordCount * 2);
-                // This removes every '0' digit from the hex, not only padding, so the resulting
-                // text is shorter than 16 chars whenever the TID contains zeros.
-                tids = tmp.ToHexString().Replace("0", "").Trim();
+                tids = tmp.ToHexString().Trim();
                 _writer.Send(new CardDataMessage(_readerId, code, tids, value, new byte[0], new byte[0]));
             }
             else

@@ -110,7 +110,8 @@ namespace AntiTheftConnector.Tests
         public void ReadCardAnswersCardDataOfAKnownEpcOnly()
         {
             var (answers, _, _) = Run(Tags, "GLK07", Connect(), """{"Type":"ReadCard","ReaderId":7,"Code":"E2003412AB000001","DataType":"Tid"}""", """{"Type":"ReadCard","ReaderId":7,"Code":"E2003412AB000009","DataType":"Tid"}""");
-            Assert.Equal("E2003412AB000001", Assert.IsType<CardDataMessage>(answers[1]).Code);
+            var card = Assert.IsType<CardDataMessage>(answers[1]);
+            Assert.Equal(("E2003412AB000001", "E200341200000123"), (card.Code, card.Tid));
             Assert.Equal((Result.NoCardOperated, MessageType.ReadCard), Statuses(answers.Skip(2)).Single());
         }
 
