@@ -24,9 +24,8 @@ namespace AntiTheftConnector
 
             try
             {
-                while (true)
+                while ((line = stdin.ReadLine()) != null)
                 {
-                    line = stdin.ReadLine();
                     var msg = MessageParser.Create(line);
                     // The start entry is logged once, under the reader id of the first message.
                     if (!started)

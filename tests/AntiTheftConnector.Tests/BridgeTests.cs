@@ -56,7 +56,8 @@ namespace AntiTheftConnector.Tests
         [InlineData("Serial")]
         public void ConnectAndDisconnectAnswerOk(string connectType)
         {
-            var (answers, output, _) = Run("", "GLK07", Connect("GLK07", connectType), """{"Type":"Disconnect","ReaderId":7,"Port":6000}""");
+            var (answers, output, errors) = Run("", "GLK07", Connect("GLK07", connectType), """{"Type":"Disconnect","ReaderId":7,"Port":6000}""");
+            Assert.Empty(errors);
             Assert.StartsWith("""{"Type":"Status","Result":"Ok","MessageType":"Connect","ReaderId":7""", output);
             Assert.Equal(new[] { (Result.Ok, MessageType.Connect), (Result.Ok, MessageType.Disconnect) }, Statuses(answers));
             Assert.Contains("Start at", Log("7C"));
