@@ -120,10 +120,10 @@ namespace AntiTheftConnector
             _writer.Send(new StatusMessage(_readerId, (Result)rescode, MessageType.SetPower, invokingTime));
         }
 
-        public void SetRelay(byte powerDbm, DateTime invokingTime)
+        public void SetRelay(byte relayStatus, DateTime invokingTime)
         {
             Logger.Log(_readerId + "C", $"Setting relay");
-            var rescode = _wrapper.SetRelay(ref _address, powerDbm, _port);
+            var rescode = _wrapper.SetRelay(ref _address, relayStatus, _port);
             Logger.Log(_readerId + "C", $"Setting relay result={rescode}");
             _writer.Send(new StatusMessage(_readerId, (Result)rescode, MessageType.Relay, invokingTime));
         }
@@ -164,46 +164,46 @@ namespace AntiTheftConnector
 
             var fullCode = epc.ToHexString();
 
-            var ii = 0;
+            var offset = 0;
             var list = new List<string>();
             var userMems = new List<string>();
             for (var i = 0; i < eno; i++)
             {
                 try
                 {
-                    if (ii > tnum - 1)
+                    if (offset > tnum - 1)
                     {
                         break;
                     }
 
-                    var cbyte = epc[ii];
-                    // In the hex string each byte takes 2 chars, so the EPC starts at ii*2+2,
+                    var cbyte = epc[offset];
+                    // In the hex string each byte takes 2 chars, so the EPC starts at offset*2+2,
                     // which skips its length byte.
-                    var code = fullCode.Substring(ii * 2 + 2, cbyte * 2);
+                    var code = fullCode.Substring(offset * 2 + 2, cbyte * 2);
                     list.Add(code);
 
                     if (needUserMemory)
                     {
-                        var value = new byte[8];
+                        var password = new byte[8];
                         var buff = new byte[320];
-                        var resCode = -1;
+                        var errorCode = -1;
                         // The user-memory read uses bank 3, address 0 and 9 words. Only the first
                         // 17 bytes are decoded as ASCII.
-                        var resCode1 = _wrapper.ReadCard_G2(ref _address, code.ToByteArray(), 3, 0, 9, value, 0, 0, 0, buff, (byte)code.ToByteArray().Length, ref resCode, _port);
+                        var readResult = _wrapper.ReadCard_G2(ref _address, code.ToByteArray(), 3, 0, 9, password, 0, 0, 0, buff, (byte)code.ToByteArray().Length, ref errorCode, _port);
                         // An empty entry keeps userMems in step with list, so both joins line up
                         // by index.
-                        userMems.Add(resCode1 == 0 ? Encoding.ASCII.GetString(buff, 0, 17) : "");
+                        userMems.Add(readResult == 0 ? Encoding.ASCII.GetString(buff, 0, 17) : "");
                     }
                     else
                     {
                         userMems.Add("");
                     }
 
-                    ii = ii + cbyte + 1;
+                    offset = offset + cbyte + 1;
                     // I5 and UHFG4 records carry one extra trailing byte, which is skipped here.
                     if (_readerType == ReaderType.I5 || _readerType == ReaderType.UHFG4)
                     {
-                        ii++;
+                        offset++;
                     }
                     // Stops the loop when Substring returned fewer characters than the record
                     // length.
@@ -227,15 +227,15 @@ namespace AntiTheftConnector
             var tids = "";
             byte wordCount = 4; //Tid is 64 bits or 8 bytes
             var buff = new byte[320]; // 160 words --> 320 bytes
-            var resCode = -1;
-            var value = new byte[8];
-            var ret = _wrapper.ReadCard_G2(ref _address, code.ToByteArray(), (byte)dataType, 0, wordCount, value, 0, 0, 0, buff, (byte)code.ToByteArray().Length, ref resCode, _port);
+            var errorCode = -1;
+            var password = new byte[8];
+            var ret = _wrapper.ReadCard_G2(ref _address, code.ToByteArray(), (byte)dataType, 0, wordCount, password, 0, 0, 0, buff, (byte)code.ToByteArray().Length, ref errorCode, _port);
             if (ret == 0)
             {
                 var tmp = new byte[wordCount * 2];
                 Array.Copy(buff, tmp, wordCount * 2);
                 tids = tmp.ToHexString().Trim();
-                _writer.Send(new CardDataMessage(_readerId, code, tids, value, new byte[0], new byte[0]));
+                _writer.Send(new CardDataMessage(_readerId, code, tids, password, new byte[0], new byte[0]));
             }
             else
             {
