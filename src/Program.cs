@@ -30,7 +30,7 @@ namespace AntiTheftConnector
                     // The start entry is logged once, under the reader id of the first message.
                     if (!started)
                     {
-                        Logger.Log(msg.ReaderId + "C", $@"Start at {DateTime.Now}");
+                        Logger.Log(msg.ReaderId + "C", $"Start at {DateTime.Now}");
                         started = true;
                     }
                     msg.Accept(connection);

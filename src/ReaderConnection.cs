@@ -54,10 +54,9 @@ namespace AntiTheftConnector
                 // The buzzer mode is written first, then the default work mode, except on UHFG4.
                 // On the other readers the returned status is the second write's.
                 rescode = on ? _wrapper.SetWorkMode(ref _address, _wrapper.BuzzerOnParameter, _port) : _wrapper.SetWorkMode(ref _address, _wrapper.BuzzerOffParameter, _port);
-                var param = _wrapper.DefaultParameter;
                 if (_readerType != ReaderType.UHFG4)
                 {
-                    rescode = _wrapper.SetWorkMode(ref _address, param, _port);
+                    rescode = _wrapper.SetWorkMode(ref _address, _wrapper.DefaultParameter, _port);
                 }
 
                 // The relay is switched off after connecting, and its result is not reported.
@@ -122,7 +121,7 @@ namespace AntiTheftConnector
 
         public void SetRelay(byte relayStatus, DateTime invokingTime)
         {
-            Logger.Log(_readerId + "C", $"Setting relay");
+            Logger.Log(_readerId + "C", "Setting relay");
             var rescode = _wrapper.SetRelay(ref _address, relayStatus, _port);
             Logger.Log(_readerId + "C", $"Setting relay result={rescode}");
             _writer.Send(new StatusMessage(_readerId, (Result)rescode, MessageType.Relay, invokingTime));
@@ -130,12 +129,10 @@ namespace AntiTheftConnector
 
         public void SetBuzzer(bool on, DateTime invokingTime)
         {
-            var rescode = -1;
-            rescode = on ? _wrapper.SetWorkMode(ref _address, _wrapper.BuzzerOnParameter, _port) : _wrapper.SetWorkMode(ref _address, _wrapper.BuzzerOffParameter, _port);
-            var param = _wrapper.DefaultParameter;
+            var rescode = on ? _wrapper.SetWorkMode(ref _address, _wrapper.BuzzerOnParameter, _port) : _wrapper.SetWorkMode(ref _address, _wrapper.BuzzerOffParameter, _port);
             if (_readerType != ReaderType.UHFG4)
             {
-                rescode = _wrapper.SetWorkMode(ref _address, param, _port);
+                rescode = _wrapper.SetWorkMode(ref _address, _wrapper.DefaultParameter, _port);
             }
             _writer.Send(new StatusMessage(_readerId, (Result)rescode, MessageType.SetBuzzer, invokingTime));
         }
