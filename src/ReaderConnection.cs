@@ -186,7 +186,7 @@ namespace AntiTheftConnector
                         var errorCode = -1;
                         // The user-memory read uses bank 3, address 0 and 9 words. Only the first
                         // 17 bytes are decoded as ASCII.
-                        var readResult = _wrapper.ReadCard_G2(ref _address, code.ToByteArray(), 3, 0, 9, password, 0, 0, 0, buff, (byte)code.ToByteArray().Length, ref errorCode, _port);
+                        var readResult = _wrapper.ReadCard_G2(ref _address, code.ToByteArray(), (byte)DataType.User, 0, 9, password, 0, 0, 0, buff, (byte)code.ToByteArray().Length, ref errorCode, _port);
                         // An empty entry keeps userMems in step with list, so both joins line up
                         // by index.
                         userMems.Add(readResult == 0 ? Encoding.ASCII.GetString(buff, 0, 17) : "");
